@@ -98,7 +98,7 @@ namespace UninstallCheck.Tests
 
     private void Key(string window, string key)
     {
-      Start("xdotool", "key", "--window", window, key).WaitForExit();
+      Assert.Equal(0, ExitCode(Start("xdotool", "key", "--window", window, key)));
     }
 
     public void Dispose()
