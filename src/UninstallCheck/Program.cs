@@ -32,10 +32,10 @@ namespace UninstallCheck
     /// Names are stored upper-cased; Dictionary.Add throws if the same name is registered twice,
     /// even with different casing.
     /// </summary>
-    private void AddCheck(string title, params string[] modules)
+    private void AddCheck(string title, params string[] processNames)
     {
-      foreach (var program in modules)
-        programsToCheck.Add(program.ToUpperInvariant(), title);
+      foreach (var processName in processNames)
+        programsToCheck.Add(processName.ToUpperInvariant(), title);
     }
 
     /// <summary>
